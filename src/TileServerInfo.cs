@@ -4,8 +4,6 @@ using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Xml;
-using TeltaTro.Engine;
-using TeltaTro.Engine.Options;
 using TeltaTro.Geometry;
 using TeltaTro.TileServer.Controllers;
 
@@ -235,9 +233,7 @@ namespace TeltaTro.TileServer
                 XmlAttributeCollection tileServerAttributes = tileServerNode.Attributes;
                 if ( tileServerAttributes != null )
                 {
-                    // Throws a NullReferenceException if the root has attributes but no Type
-                    // attribute, since GetNamedItem returns null.
-                    tileServerType = tileServerAttributes.GetNamedItem( _attrType ).Value.ToLower();
+                    tileServerType = tileServerAttributes.GetNamedItem( _attrType )?.Value.ToLower();
 
                     XmlNode qkUrlNode = tileServerNode.SelectSingleNode(_tagUrl);
                     // A quadkey source whose Url IsBing accepts is handled as Bing; the schema
@@ -392,11 +388,11 @@ namespace TeltaTro.TileServer
         protected void RemoveElement(XmlElement root, string sTag)
         {
             // Matches at any depth, yet RemoveChild requires a direct child of root, so only a
-            // direct-child match can be removed.
+            // direct-child match can be removed. The list is live, so it is walked from the end.
             XmlNodeList nodes = root.GetElementsByTagName(sTag);
             if (nodes.Count != 0)
-                foreach (XmlNode node in nodes)
-                    root.RemoveChild(node);
+                for (int i = nodes.Count - 1; i >= 0; i--)
+                    root.RemoveChild(nodes[i]);
         }
 
         protected void SetAttributeValue(XmlElement root, string sTag, string sAttr, string value)
@@ -482,8 +478,10 @@ namespace TeltaTro.TileServer
             XmlNodeList nodes = root.GetElementsByTagName(sTag);
             if (nodes.Count != 0)
             {
-                foreach (XmlNode node in nodes)
+                // The list is live, so it is walked from the end and only this node is removed.
+                for (int i = nodes.Count - 1; i >= 0; i--)
                 {
+                    XmlNode node = nodes[i];
                     XmlAttributeCollection attributes = node.Attributes;
                     if (attributes != null)
                     {
@@ -496,7 +494,7 @@ namespace TeltaTro.TileServer
 
                     // If this was left with no attributes, remove it
                     if (node.Attributes != null && node.Attributes.Count == 0)
-                        RemoveElement(root, sTag);
+                        root.RemoveChild(node);
                 }
             }
         }
@@ -580,18 +578,18 @@ namespace TeltaTro.TileServer
                                                          Assembly.GetExecutingAssembly().GetName().Version.Build.ToString(CultureInfo.InvariantCulture)));
                 // Only the general schema file is checked; the WMTS schema is assumed to be in the
                 // same folder.
-                if (File.Exists(String.Format("{0}\\{1}", commonApplicationData, _tileServerSchemaFilename)))
+                if (File.Exists(Path.Combine(commonApplicationData, _tileServerSchemaFilename)))
                     sApplicationDirectory = commonApplicationData;
                 else
                 {
                     commonApplicationData = AppDomain.CurrentDomain.BaseDirectory;
-                    if (File.Exists(String.Format("{0}\\{1}", commonApplicationData, _tileServerSchemaFilename)))
+                    if (File.Exists(Path.Combine(commonApplicationData, _tileServerSchemaFilename)))
                         sApplicationDirectory = commonApplicationData;
                 }
                 
-                // A trailing backslash is added because the caller appends the bare file name.
-                if (sApplicationDirectory != null && !sApplicationDirectory.EndsWith("\\"))
-                    sApplicationDirectory += "\\";
+                // A trailing separator is added because the caller appends the bare file name.
+                if (sApplicationDirectory != null && !sApplicationDirectory.EndsWith(Path.DirectorySeparatorChar.ToString()))
+                    sApplicationDirectory += Path.DirectorySeparatorChar;
 
                 return sApplicationDirectory;
             }
@@ -699,10 +697,8 @@ namespace TeltaTro.TileServer
                 // Width is optional; when it is missing the tile is square with side Height.
                 if (sWidth == null)
                     return new Size(Int32.Parse(sHeight), Int32.Parse(sHeight)); // not required, defaults to Height
-                // Size's constructor takes width first, so Height goes into Width and Width into
-                // Height. A 256x512 entry gives Width 256 and Height 512 only when both values are
-                // equal.
-                return new Size(Int32.Parse(sHeight), Int32.Parse(sWidth));
+                // Size's constructor takes width first.
+                return new Size(Int32.Parse(sWidth), Int32.Parse(sHeight));
             }
             set
             {
