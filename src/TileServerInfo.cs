@@ -387,12 +387,12 @@ namespace TeltaTro.TileServer
 
         protected void RemoveElement(XmlElement root, string sTag)
         {
-            // Matches at any depth, yet RemoveChild requires a direct child of root, so only a
-            // direct-child match can be removed. The list is live, so it is walked from the end.
+            // Matches at any depth, so each match is removed from its own parent. The list is live,
+            // so it is walked from the end.
             XmlNodeList nodes = root.GetElementsByTagName(sTag);
             if (nodes.Count != 0)
                 for (int i = nodes.Count - 1; i >= 0; i--)
-                    root.RemoveChild(nodes[i]);
+                    nodes[i].ParentNode.RemoveChild(nodes[i]);
         }
 
         protected void SetAttributeValue(XmlElement root, string sTag, string sAttr, string value)
@@ -494,7 +494,7 @@ namespace TeltaTro.TileServer
 
                     // If this was left with no attributes, remove it
                     if (node.Attributes != null && node.Attributes.Count == 0)
-                        root.RemoveChild(node);
+                        node.ParentNode.RemoveChild(node);
                 }
             }
         }

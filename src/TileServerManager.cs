@@ -8,6 +8,7 @@ namespace TeltaTro.TileServer
     {
         #region variables
         private static TileServerSettings _tsSettings;
+        private static readonly object _tsSettingsLock = new object();
         #endregion
     
         #region constructors
@@ -29,11 +30,13 @@ namespace TeltaTro.TileServer
         {
             get
             { 
-                // Created on first use without locking, so calls from two threads at once may each
-                // build their own settings.
-                if (_tsSettings == null)
-                    _tsSettings = new TileServerSettings() ;
-                return _tsSettings;
+                // Created once on first use; the lock keeps two threads from each building their own.
+                lock (_tsSettingsLock)
+                {
+                    if (_tsSettings == null)
+                        _tsSettings = new TileServerSettings() ;
+                    return _tsSettings;
+                }
             }
         }
     }
