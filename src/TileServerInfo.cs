@@ -570,21 +570,21 @@ namespace TeltaTro.TileServer
                 // First choice is the versioned folder under Common Program Files, built from the
                 // major.minor.build of this assembly, e.g. TeltaTro\MapXtreme\2.3.4 for version
                 // 2.3.4.
-                string commonApplicationData = Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles);
-                commonApplicationData = Path.Combine(commonApplicationData,
-                                                     String.Format("TeltaTro\\MapXtreme\\{0}.{1}.{2}",
-                                                         Assembly.GetExecutingAssembly().GetName().Version.Major.ToString(CultureInfo.InvariantCulture),
-                                                         Assembly.GetExecutingAssembly().GetName().Version.Minor.ToString(CultureInfo.InvariantCulture),
-                                                         Assembly.GetExecutingAssembly().GetName().Version.Build.ToString(CultureInfo.InvariantCulture)));
+                string schemaDirectory = Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles);
+                schemaDirectory = Path.Combine(schemaDirectory,
+                                               String.Format("TeltaTro\\MapXtreme\\{0}.{1}.{2}",
+                                                   Assembly.GetExecutingAssembly().GetName().Version.Major.ToString(CultureInfo.InvariantCulture),
+                                                   Assembly.GetExecutingAssembly().GetName().Version.Minor.ToString(CultureInfo.InvariantCulture),
+                                                   Assembly.GetExecutingAssembly().GetName().Version.Build.ToString(CultureInfo.InvariantCulture)));
                 // Only the general schema file is checked; the WMTS schema is assumed to be in the
                 // same folder.
-                if (File.Exists(Path.Combine(commonApplicationData, _tileServerSchemaFilename)))
-                    sApplicationDirectory = commonApplicationData;
+                if (File.Exists(Path.Combine(schemaDirectory, _tileServerSchemaFilename)))
+                    sApplicationDirectory = schemaDirectory;
                 else
                 {
-                    commonApplicationData = AppDomain.CurrentDomain.BaseDirectory;
-                    if (File.Exists(Path.Combine(commonApplicationData, _tileServerSchemaFilename)))
-                        sApplicationDirectory = commonApplicationData;
+                    schemaDirectory = AppDomain.CurrentDomain.BaseDirectory;
+                    if (File.Exists(Path.Combine(schemaDirectory, _tileServerSchemaFilename)))
+                        sApplicationDirectory = schemaDirectory;
                 }
                 
                 // A trailing separator is added because the caller appends the bare file name.
@@ -932,8 +932,8 @@ namespace TeltaTro.TileServer
         {
             XmlDeclaration xmldecl = _xmlDoc.CreateXmlDeclaration("1.0", "utf-8", null);
             _xmlDoc.AppendChild(xmldecl);
-            XmlElement appConfigNode = _xmlDoc.CreateElement(_tagTileserverinfo);
-            _xmlDoc.AppendChild(appConfigNode);
+            XmlElement tileServerNode = _xmlDoc.CreateElement(_tagTileserverinfo);
+            _xmlDoc.AppendChild(tileServerNode);
             // _root must be set here, because every accessor reads through it.
             _root = _xmlDoc.DocumentElement;
         }
